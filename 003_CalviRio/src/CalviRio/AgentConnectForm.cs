@@ -144,7 +144,7 @@ namespace CalviRio {
             }
             else if (resultCode == PtAssemblyCode.Restart) {
                 MessageBox.Show("Studio needs to be restarted to apply update.", "Studio Update", MessageBoxButtons.OK);
-                SolviVel.UpdatePelriBexIfExist();
+                SolviVel.UpdateCalviRioDllIfExist();
             }
             else {
                 SetErrorMessage(resultCode);

@@ -145,7 +145,7 @@ namespace CalviRio
         private static void RunViewer()
         {
             ClientConfiguration cc = new ClientConfiguration(ProductModule.Viewer);
-            PlatformConnectForm form = new PlatformConnectForm();
+            AgentConnectForm form = new AgentConnectForm();
             form.Initialize(cc);
             form.ShowDialog();
             if (form.DialogResult == DialogResult.OK)
@@ -166,7 +166,7 @@ namespace CalviRio
         private static void RunAgentConfig(ProductModule module, String registryAppPath)
         {
             ClientConfiguration cc = new ClientConfiguration(ProductModule.AgentConfig);
-            PlatformConnectForm form = new PlatformConnectForm();
+            AgentConnectForm form = new AgentConnectForm();
             form.Initialize(cc);
             form.ShowDialog();
             if (form.DialogResult == DialogResult.OK)

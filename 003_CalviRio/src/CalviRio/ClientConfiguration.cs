@@ -6,7 +6,6 @@ using System.ServiceProcess;
 
 using Path = System.IO.Path;
 using Encoding = System.Text.Encoding;
-using Register = PtUtility.RegisterCommandLine;
 
 namespace CalviRio
 {
@@ -67,7 +66,7 @@ namespace CalviRio
             }
         }
 
-        public object GetConfigurationParameterValue(ConfigurationParameter param)
+        public object GetConfigurationParameterValue(ServerConfiguration.ConfigurationParameter param)
         {
             string name;
             name = param.ToString();

@@ -28,7 +28,7 @@ namespace CalviRio
 		{
 			ushort port = 0;
 
-			string[] serverAddress = null;
+			string[] serverAddress = this.GetServerAddress();
 
 			if (serverAddress != null)
 			{
@@ -66,7 +66,7 @@ namespace CalviRio
 				return false;
 			}
 
-			string[] oldAddressValue = null;
+			string[] oldAddressValue = this.GetServerAddress();
 			List<string> newAddressValue = new List<string>();
 
 			if (oldAddressValue != null)
@@ -307,7 +307,7 @@ namespace CalviRio
 				}
 				else if (val is string)
 				{
-					value = ((string)val).Split(new char[] { ';' }, NordaTor.RemoveEmptyEntries);
+					value = ((string)val).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 				}
 			}
 			else
@@ -317,7 +317,7 @@ namespace CalviRio
 
 				if (val != null)
 				{
-					value = val.Split(new char[] { ';' }, NordaTor.RemoveEmptyEntries);
+					value = val.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 				}
 			}
 

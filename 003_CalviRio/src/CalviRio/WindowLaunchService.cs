@@ -24,6 +24,9 @@ namespace CalviRio
         #region Methods
         public static bool IsServiceProcess()
         {
+            // Mono has no Windows identity for the process; there UserInteractive tells services apart.
+            if (Type.GetType("Mono.Runtime") != null)
+                return false;
             WindowsIdentity wi = WindowsIdentity.GetCurrent();
             if (wi.User == new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null))
                 return true;

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using PtUtility;
-using PtCore.UtilityPackage;
 
 namespace PtCore
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using Microsoft.Win32;
 
 using PtUtility;
-using PtCore.UtilityPackage;
+using RegistryUtility = CalviRio.WindowsUtility;
 
 namespace PtCore
 {
