@@ -18,6 +18,7 @@ namespace CalviRio {
         private static readonly string DASH = " - ";
 
         private ProxySettingsV2 _proxySettings;
+        private ClientConfiguration _settings;
 
         public AgentConnectForm() {
             InitializeComponent();
@@ -32,13 +33,14 @@ namespace CalviRio {
 
         public void Initialize(ClientConfiguration settings)
         {
+            _settings = settings;
             mSecurityKeyTextBox.Text = settings.Username + "P" + settings.Password; 
             mHostTextBox.Text = settings.Host;
             mPortTextBox.Text = settings.Port.ToString();
         }
 
         public ClientConfiguration GetSettings() {
-            return null;
+            return _settings;
         }
 
         // Returns whether the user wants to download the service
@@ -135,12 +137,18 @@ namespace CalviRio {
             string securityKey = (mSecurityKeyTextBox.Text.Length > 0) ? mSecurityKeyTextBox.Text : GetNewSecurityKey();
             ParseUsernamePassword(securityKey, out username, out password);
             
-            PtAssemblyCode resultCode = SolviVel.UpdateAssembly(host, port, false, ProductModule.AgentConfig, new ShouldDownload(ShouldDownload), new DownloadProgress(DownloadProgress));
+            PtAssemblyCode resultCode = SolviVel.UpdateAssembly(host, port, false, _settings.ProductModule, new ShouldDownload(ShouldDownload), new DownloadProgress(DownloadProgress));
             if (resultCode == PtAssemblyCode.Success) {
                 ClientConfiguration settings = GetSettings();
                 if (settings != null) {
-                    settings.CurrentVersion = BinManager.GetCurrentVersion(ProductModule.AgentConfig);
+                    settings.Host = host;
+                    settings.Port = Convert.ToUInt16(port);
+                    settings.Username = username;
+                    settings.Password = password;
+                    settings.CurrentVersion = BinManager.GetCurrentVersion(settings.ProductModule);
                 }
+                DialogResult = DialogResult.OK;
+                Close();
             }
             else if (resultCode == PtAssemblyCode.Restart) {
                 MessageBox.Show("Studio needs to be restarted to apply update.", "Studio Update", MessageBoxButtons.OK);
@@ -187,7 +195,9 @@ namespace CalviRio {
         }
 
         private void mClearButton_Click(object sender, EventArgs e) {
-
+            mHostTextBox.Text = "";
+            mPortTextBox.Text = "";
+            mHostTextBox.Select();
         }
 
         private void mErrorMessageLabel_Click(object sender, EventArgs e) {
@@ -199,9 +209,10 @@ namespace CalviRio {
         }
 
         private void ParseUsernamePassword(string securityKey, out string username, out string password) {
-
-            username = "sadfsd";
-            password = "fasdfdfsdfoij ";
+            // Initialize joins them as Username + "P" + Password; a key with no "P" is all user.
+            int index = securityKey.IndexOf('P');
+            username = (index < 0) ? securityKey : securityKey.Substring(0, index);
+            password = (index < 0) ? "" : securityKey.Substring(index + 1);
         }
 
         private string GetNewSecurityKey() {
