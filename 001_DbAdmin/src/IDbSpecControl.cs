@@ -1,5 +1,5 @@
 using System;
-using PtCore.ServerConfiguration;
+using DbProvider = CalviRio.ServerConfiguration.DbProvider;
 
 namespace DbAdmin
 {

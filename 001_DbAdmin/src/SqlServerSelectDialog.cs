@@ -301,7 +301,7 @@ namespace DbAdmin
             this.mErrorProvider = new ErrorProvider(this.components);
             this.mMessageLabel = new Label();
             this.mAnimatedPictureBox = new AnimatedPictureBox();
-            this.mErrorProvider.BeginInit();
+            ((ISupportInitialize)this.mErrorProvider).BeginInit();
             base.SuspendLayout();
             this.label1.AutoSize = true;
             this.label1.Location = new Point(12, 9);
@@ -405,7 +405,7 @@ namespace DbAdmin
             this.Text = "Select SQL Server";
             base.Load += new EventHandler(this.SqlServerSelectDialog_Load);
             base.FormClosing += new FormClosingEventHandler(this.SqlServerSelectDialog_FormClosing);
-            this.mErrorProvider.EndInit();
+            ((ISupportInitialize)this.mErrorProvider).EndInit();
             base.ResumeLayout(false);
             base.PerformLayout();
         }

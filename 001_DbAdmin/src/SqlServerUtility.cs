@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.SqlServer.Management.Smo;
 using Microsoft.SqlServer.Management.Common;
 using PtCoreServer.Store.SqlServer;
-using PtCore.ServerConfiguration;
+using DbProvider = CalviRio.ServerConfiguration.DbProvider;
 using System.Windows.Forms;
 
 namespace DbAdmin

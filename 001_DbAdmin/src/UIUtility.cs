@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-using PtCore.ServerConfiguration;
+using DbProvider = CalviRio.ServerConfiguration.DbProvider;
 using System.Collections.Generic;
 namespace DbAdmin
 {
@@ -18,8 +18,8 @@ namespace DbAdmin
 
       // Other code reads each item back as KeyValuePair<DbProvider, string>, so every item added
       // must have that type or the casts will fail.
-      comboBox.Items.Add(new KeyValuePair<DbProvider, string>(DbProvider.SqlCE, "SQL Server Compact Edition"));
-      comboBox.Items.Add(new KeyValuePair<DbProvider, string>(DbProvider.SqlServer, "SQL Server Standard/Enterprise")); 
+      comboBox.Items.Add(new KeyValuePair<DbProvider, string>(DbProvider.MSSqlCe, "SQL Server Compact Edition"));
+      comboBox.Items.Add(new KeyValuePair<DbProvider, string>(DbProvider.MSSqlServer, "SQL Server Standard/Enterprise")); 
     }
     /// <summary>
     /// Affects the specified combo box selection to the matching dbProvider
@@ -49,7 +49,7 @@ namespace DbAdmin
     public static DbProvider GetDbProviderComboBoxSelection(ComboBox comboBox)
     {
       // With nothing selected, SqlCE is returned, so the result is never empty.
-      DbProvider dbProvider = DbProvider.SqlCE;
+      DbProvider dbProvider = DbProvider.MSSqlCe;
       if (comboBox.SelectedItem != null)
       {
         dbProvider = ((KeyValuePair<DbProvider, string>)comboBox.SelectedItem).Key;
