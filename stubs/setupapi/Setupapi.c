@@ -94,12 +94,22 @@ static uint16_t *name_to_utf16(const char *name, int utf8)
     return out;
 }
 
+/* A UTF-16 path to a new UTF-8 one; a backslash separates folders, as on Windows. */
+static char *to_path(const uint16_t *s)
+{
+    char *path = utf16_to_utf8(s), *p;
+    for (p = path; *p; p++)
+        if (*p == '\\')
+            *p = '/';
+    return path;
+}
+
 unsigned int SetupIterateCabinetW(const uint16_t *cabFile, unsigned int reserved, cab_callback callback, void *context)
 {
     struct mscab_decompressor *cabd = mspack_create_cab_decompressor(NULL);
     struct mscabd_cabinet *cab;
     struct mscabd_file *f;
-    char *path = utf16_to_utf8(cabFile);
+    char *path = to_path(cabFile);
     unsigned int ok = 0;
 
     if (cabd && (cab = cabd->open(cabd, path))) {
@@ -115,11 +125,7 @@ unsigned int SetupIterateCabinetW(const uint16_t *cabFile, unsigned int reserved
 
             unsigned int op = callback(context, SPFILENOTIFY_FILEINCABINET, (uintptr_t)&info, (uintptr_t)cabFile);
             if (op == FILEOP_DOIT) {
-                /* A backslash separates folders, as on Windows. */
-                char *target = utf16_to_utf8(info.FullTargetName), *p;
-                for (p = target; *p; p++)
-                    if (*p == '\\')
-                        *p = '/';
+                char *target = to_path(info.FullTargetName);
                 if (cabd->extract(cabd, f, target) != MSPACK_ERR_OK) {
                     ok = 0;
                 } else {
