@@ -42,6 +42,20 @@ namespace CalviRio
         {
         }
 
+        /// <summary>
+        /// Mono's ServiceBase does not implement RequestAdditionalTime; there the request is dropped.
+        /// </summary>
+        private new void RequestAdditionalTime(int milliseconds)
+        {
+            try
+            {
+                base.RequestAdditionalTime(milliseconds);
+            }
+            catch (NotImplementedException)
+            {
+            }
+        }
+
         #endregion
 
         #region ServiceBase Methods
@@ -161,7 +175,8 @@ namespace CalviRio
         {
             ServiceState lcl_State = State;
             State = ServiceState.Stopped;
-            if (lcl_State == ServiceState.RunningStarted)
+            // The module may still run after its Run call returned.
+            if (lcl_State == ServiceState.RunningStarted || lcl_State == ServiceState.RunningFinished)
                 SolviVel.StopApplication(ProductModule.PlatformService, null);
         }
     }
