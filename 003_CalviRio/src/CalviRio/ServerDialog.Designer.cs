@@ -50,6 +50,7 @@ namespace CalviRio {
             this.Name = "ServerDialog";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Server";
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ServerDialog_FormClosed);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

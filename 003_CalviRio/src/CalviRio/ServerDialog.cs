@@ -15,5 +15,11 @@ namespace CalviRio {
         private void mCloseButton_Click(object sender, EventArgs e) {
             Close();
         }
+
+        private void ServerDialog_FormClosed(object sender, FormClosedEventArgs e) {
+            // Closing ends the debug run: the services started in this process stop with it.
+            SolviVel.StopApplication(ProductModule.PlatformService, null);
+            SolviVel.StopApplication(ProductModule.AgentService, null);
+        }
     }
 }
