@@ -83,7 +83,7 @@ namespace CalviRio
                 ServerDialog sdlg = new ServerDialog();
                 sdlg.ShowDialog();
             }
-            else if (ContainsArg(args, "Debug"))
+            else if (ContainsArg(args, "Debug") && ContainsArg(args, "Sal") == false)
             {
                 ServerConfigurationEditor sce = new ServerConfigurationEditor();
                 sce.SetServerInstanceName("");
