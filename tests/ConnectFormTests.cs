@@ -119,10 +119,13 @@ namespace CalviRio.Tests
         [Fact]
         public void AgentConfig_Register_RunsTheAgentConfigurationModule_FromTheAgentsFolder()
         {
-            // The agent service installs the agent's modules first.
-            Launcher.SetAgentPlatform(5054);
-            CalviRioShell.Run(new string[] { "AgentService", "Debug" });
-            User user = new User().On("Agent Configuration", Register("localhost", "5054", "agent01"));
+            // A new agent machine: no agent modules and no agent settings.
+            Launcher.RemoveModule("Agent");
+            string key;
+            WindowsUtility.GetRegistryRoot(Constants.RegistryRootAgent, out key).DeleteSubKeyTree(key, false);
+            User user = new User()
+                .On("Agent Configuration", Register("localhost", "5054", "agent01"))
+                .On("Download Version Request", Accept);
 
             string output = User.Console(() => user.Run(() => CalviRioShell.Run(new string[] { "AgentConfig" })));
 

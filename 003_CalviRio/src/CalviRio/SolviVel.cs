@@ -396,6 +396,7 @@ namespace CalviRio
             string path = DOWNLOAD_ROOT_PATH;
             switch (module)
             {
+                case ProductModule.AgentConfig:
                 case ProductModule.AgentService: path += "agent.cab"; break;
                 case ProductModule.Viewer: path += "viewer.cab"; break;
             }
