@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Net;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using CalviRio;
 using Microsoft.Win32;
 using Xunit;
@@ -115,6 +118,34 @@ namespace CalviRio.Tests
                 e.SetServerAddress(new string[] { "127.0.0.1:6001", "*:6003" });
                 Assert.Equal(0, e.GetServerPort());
             }
+        }
+
+        [Fact]
+        public void ServerConfigurationEditor_AutoPatchAndSetupId_InRegistryAndXml()
+        {
+            foreach (string store in new string[] { RegistryStore + @"\Server", Path.Combine(mFolder, "server.xml") })
+            {
+                // A store without an instance name gives the product's own id.
+                ServerConfigurationEditor e = ServerConfiguration.GetEditor(store);
+                Assert.Equal(Constants.PerspectiveProductGuid, e.GetProductSetupId());
+
+                Assert.True(e.GetAutoPatch());
+                Assert.True(e.SetAutoPatch(false));
+                Assert.False(e.GetAutoPatch());
+                Assert.True(e.SetAutoPatch(true));
+                Assert.True(e.GetAutoPatch());
+            }
+
+            // The registry store's security cannot be set on a key that is not there.
+            RegistryAccessRule rule = new RegistryAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), RegistryRights.FullControl, AccessControlType.Allow);
+            Assert.False(Win32Security.AddRegistryAce(Registry.CurrentUser, @"SOFTWARE\CalviRio Tests\Missing", rule));
+        }
+
+        [Fact]
+        public void ProductInfo_EachEditionNamesItsOwnCode()
+        {
+            foreach (KeyValuePair<ProductCodeType, ProductInfoType> edition in ProductInfoType.ProductInfoDict)
+                Assert.Equal(edition.Key, edition.Value.Product);
         }
 
         [Fact]

@@ -213,7 +213,7 @@ namespace CalviRio
                 // is already cached.
                 if (ProductCode == ProductCodeType.QuestIxnoTraMsp || ProductCode == ProductCodeType.IxnoTraPerspective)
                 {
-                    ProductCode = (MspMode == "msp") ? (ProductCodeType.QuestIxnoTraMsp) : (ProductCodeType.IxnoTraPerspective);
+                    ProductCode = (String.Compare(MspMode, "msp", true) == 0) ? (ProductCodeType.QuestIxnoTraMsp) : (ProductCodeType.IxnoTraPerspective);
                 }
             }
         }

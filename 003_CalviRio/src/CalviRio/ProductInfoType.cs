@@ -305,9 +305,7 @@ namespace CalviRio
             ProductInfoDict[ProductCodeType.QuestIxnoTraIT].SetupExeFullProductName = "IxnoTra IT";
             ProductInfoDict[ProductCodeType.QuestIxnoTraIT].ExpertAssistVersion = "8.2.1.38";
 
-            // The Product field of this entry is assigned the QuestIxnoTraMsp code, while its
-            // dictionary key stays IxnoTraPerspective.
-            ProductInfoDict[ProductCodeType.IxnoTraPerspective].Product = ProductCodeType.QuestIxnoTraMsp;
+            ProductInfoDict[ProductCodeType.IxnoTraPerspective].Product = ProductCodeType.IxnoTraPerspective;
             ProductInfoDict[ProductCodeType.IxnoTraPerspective].ReleaseConfiguration = "ixnotra";
 
             // This is the only edition whose short CompanyName differs from the first word of its

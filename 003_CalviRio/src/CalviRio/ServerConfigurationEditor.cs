@@ -705,7 +705,7 @@ namespace CalviRio
 			else
 			{
 				System.Xml.XmlDocument doc = WindowsUtility.LoadXml(AppSettings);
-				return (doc != null) ? WindowsUtility.GetValue(doc.DocumentElement, Constants.RegKeyServerInstanceName) : null;
+				return ((doc != null) ? WindowsUtility.GetValue(doc.DocumentElement, Constants.RegKeyServerInstanceName) : null) ?? "";
 			}
 		}
 
@@ -865,7 +865,7 @@ namespace CalviRio
 			}
 			else
 			{
-				if (!value)
+				if (value)
 				{
 					return WindowsUtility.RemoveXml(AppSettings, Constants.RegAutoPatch);
 				}

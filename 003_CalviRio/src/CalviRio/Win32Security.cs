@@ -308,7 +308,7 @@ namespace CalviRio
 					subKey.Close ();
 			}
 
-			return true;
+			return false;
 		}
 		#endregion
 
@@ -360,9 +360,9 @@ namespace CalviRio
 
 				if (destSubKey != null)
 				{
-					// The ACL read from the source key is applied to _destRegKey, the parent
-					// passed in, before values are copied.
-					_destRegKey.SetAccessControl (srcSubKey.GetAccessControl ());
+					// The ACL read from the source key is applied to the destination key before
+					// values are copied.
+					destSubKey.SetAccessControl (srcSubKey.GetAccessControl ());
 
 					string[] srcValueNames = srcSubKey.GetValueNames ();
 					string[] destValueNames = destSubKey.GetValueNames ();
