@@ -154,7 +154,8 @@ namespace CalviRio.Tests
                     {
                         User.Get<RadioButton>(f, "mProxyServerRB").Checked = true;
                         User.Type(f, "mProxyServerTextBox", "127.0.0.1");
-                        User.Type(f, "mProxyServerPortTextBox", proxy.Port.ToString());
+                        // A space typed after the port is not part of the address.
+                        User.Type(f, "mProxyServerPortTextBox", proxy.Port + " ");
                         User.Click(f, "mOKButton");
                     })
                     .On("Agent Configuration", openProxyDialog)

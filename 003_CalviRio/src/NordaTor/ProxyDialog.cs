@@ -321,7 +321,7 @@ namespace NordaTor
             string proxyAddress = string.Format("{0}{1}:{2}",
                 this.mProxySchemeComboBox.Text,
                 this.mProxyServerTextBox.Text,
-                this.mProxyServerPortTextBox.Text);
+                this.mProxyServerPortTextBox.Text.Trim());
             Uri tempUri;
             if (Uri.TryCreate(proxyAddress, UriKind.Absolute, out tempUri))
                 return tempUri;

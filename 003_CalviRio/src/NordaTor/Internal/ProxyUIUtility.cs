@@ -49,6 +49,7 @@ namespace NordaTor.Internal
 
 				returnSuccess = true;
 			}
+			proxyDialog.Dispose();
 
 			return returnSuccess;
 		}

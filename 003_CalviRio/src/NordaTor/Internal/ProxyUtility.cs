@@ -65,6 +65,8 @@ namespace NordaTor.Internal
 				}
 				catch (WebException e)
 				{
+					if (e.Response != null)
+						e.Response.Close ();
 					--x;
 					if (x > 0)
 					{
