@@ -169,7 +169,8 @@ namespace CalviRio {
         }
 
         private void SetErrorMessage(PtAssemblyCode resultCode) {
-            // Codes not listed here leave the message label unchanged.
+            // Codes not listed here leave the message text unchanged.
+            mErrorMessageLabel.ForeColor = Color.Red;
             switch (resultCode) {
                 case PtAssemblyCode.BadHost:
                     mErrorMessageLabel.Text = "Invalid host.";

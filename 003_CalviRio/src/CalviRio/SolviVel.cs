@@ -545,11 +545,13 @@ namespace CalviRio
                 request.Timeout = 15000;
                 request.KeepAlive = true;
                 request.Method = "GET";
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream stream = response.GetResponseStream();
-                BinaryReader reader = new BinaryReader(stream);
-                httpString = UnicodeEncoding.UTF8.GetString(reader.ReadBytes((int)response.ContentLength));
-                stream.Close();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    Stream stream = response.GetResponseStream();
+                    BinaryReader reader = new BinaryReader(stream);
+                    httpString = UnicodeEncoding.UTF8.GetString(reader.ReadBytes((int)response.ContentLength));
+                    stream.Close();
+                }
             }
             catch (System.Net.WebException)
             {

@@ -166,7 +166,7 @@ namespace CalviRio
 
                 WindowsUtility.OutputDebugString(WindowsUtility.ToString(error)); 
 
-                WindowsUtility.WriteToEventLog((new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location)).Name, WindowsUtility.ToString(error), EventLogEntryType.Information, 0);
+                WindowsUtility.WriteToEventLog((new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location)).Name, WindowsUtility.ToString(error), EventLogEntryType.Error, 0);
             }
             
         }
@@ -245,7 +245,7 @@ namespace CalviRio
                 {
                     error.Data["Message"] = "Error starting AgentLaunchService.";
                     WindowsUtility.OutputDebugString(WindowsUtility.ToString(error));
-                    WindowsUtility.WriteToEventLog((new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location)).Name, WindowsUtility.ToString(error), EventLogEntryType.Information, 0);
+                    WindowsUtility.WriteToEventLog((new System.IO.FileInfo(System.Reflection.Assembly.GetEntryAssembly().Location)).Name, WindowsUtility.ToString(error), EventLogEntryType.Error, 0);
                 }
 
                 _stopEvent.WaitOne((CalviRioShell.ContainsArg(Environment.GetCommandLineArgs(), "Debug") ? 10000 : 30000), false);
