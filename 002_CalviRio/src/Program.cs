@@ -22,13 +22,13 @@ namespace CalviRio
 
         static void Run(string[] args)
         {
-            string.Format(
+            OutputDebugString(string.Format(
                 "[{0}/{1}] {2} {3} {4}",
                 Environment.MachineName,
                 Environment.UserDomainName,
                 Environment.UserName,
                 Environment.UserInteractive,
-                Environment.SystemDirectory);
+                Environment.SystemDirectory));
 
             CalviRioShell.Run(args);
         }
