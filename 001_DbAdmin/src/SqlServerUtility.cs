@@ -37,13 +37,14 @@ namespace DbAdmin
 
       // Assume failure
       bool retVal = false;
+      Server server = null;
 
       // Any exception is caught below, so this method never throws; failure only shows as false
       // plus errorMessage.
       try
       {
         // Create the server
-        Server server = new Server(serverName);
+        server = new Server(serverName);
 
         // Set the connection settings. We're getting everything up front, thus NonPooledConnection = true
         server.ConnectionContext.NonPooledConnection = true;
@@ -121,6 +122,14 @@ namespace DbAdmin
         else
         {
           errorMessage = ex.Message;
+        }
+      }
+      finally
+      {
+        // The non-pooled connection is closed on every path.
+        if (server != null)
+        {
+          server.ConnectionContext.Disconnect();
         }
       }
 
