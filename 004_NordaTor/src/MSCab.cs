@@ -142,13 +142,13 @@ namespace NordaTor {
         /// Returns true only when the native iteration reports success.
         /// </summary>
         public static bool ExtractCabFile(string _cabFile, string _toFolder) {
-            MSCabFileInfo[] fakeleft;
-            return processCabFile(_cabFile, _toFolder, MSCabOp.Extract, null, out fakeleft);
+            MSCabFileInfo[] fileInfo;
+            return processCabFile(_cabFile, _toFolder, MSCabOp.Extract, null, out fileInfo);
         }
 
         public static bool ExtractCabFile(string _cabFile, KeyValuePair<string, string>[] _chosenFiles) {
-            MSCabFileInfo[] fakeleft;
-            return processCabFile(_cabFile, null, MSCabOp.Extract, _chosenFiles, out fakeleft);
+            MSCabFileInfo[] fileInfo;
+            return processCabFile(_cabFile, null, MSCabOp.Extract, _chosenFiles, out fileInfo);
         }
 
         public static MSCabFileInfo[] EnumCabContent(string _cabFile) {

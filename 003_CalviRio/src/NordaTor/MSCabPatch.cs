@@ -163,34 +163,34 @@ namespace NordaTor
 		// Methods
 		public static bool ExtractCabFile( string _cabFile, string _toFolder )
 		{
-			MSCabFileInfo[] foo;
-			return processCabFile( _cabFile, _toFolder, MSCabOp.Extract, null, out foo );
+			MSCabFileInfo[] fileInfo;
+			return processCabFile( _cabFile, _toFolder, MSCabOp.Extract, null, out fileInfo );
 		}
 
 		public static bool ExtractCabFile( string _cabFile, KeyValuePair<string, string>[] _chosenFiles )
 		{
-			MSCabFileInfo[] foo;
-			return processCabFile( _cabFile, null, MSCabOp.Extract, _chosenFiles, out foo );
+			MSCabFileInfo[] fileInfo;
+			return processCabFile( _cabFile, null, MSCabOp.Extract, _chosenFiles, out fileInfo );
 		}
 
 		public static MSCabFileInfo[] EnumCabContent( string _cabFile )
 		{
-			MSCabFileInfo[] foo;
-			MSCab.processCabFile( _cabFile, null, MSCabOp.EnumFile, null, out foo );
-			return foo;
+			MSCabFileInfo[] fileInfo;
+			MSCab.processCabFile( _cabFile, null, MSCabOp.EnumFile, null, out fileInfo );
+			return fileInfo;
 		}
 
 		private static bool processCabFile( string _cabFile, string _toFolder, MSCabOp _op, KeyValuePair<string, string>[] _chosenFiles, out MSCabFileInfo[] _fileInfo )
 		{
-			CabFileCallback d=MSCabFileCallback;
+			CabFileCallback callback=MSCabFileCallback;
 			GCHandle callbackContext=default(GCHandle);
 			MSCabCbContext ctx=new MSCabCbContext( _op, _toFolder, _chosenFiles );
 			_fileInfo=null;
 			callbackContext=GCHandle.Alloc( ctx );
-			bool foo;
+			bool result;
 			try
 			{
-				foo= (SetupIterateCabinetW( _cabFile, 0, d, (IntPtr)callbackContext )!=0);
+				result= (SetupIterateCabinetW( _cabFile, 0, callback, (IntPtr)callbackContext )!=0);
 			}
 			finally
 			{
@@ -200,31 +200,31 @@ namespace NordaTor
 				}
 			}
 			_fileInfo=ctx.FileInfo.ToArray();
-			return foo;
+			return result;
 		}
 
 		private static int BinarySearch( KeyValuePair<string, string>[] _list, string _key )
 		{
-			int index=0;
-			int num2=_list.Length-1;
-			int num3=0;
-			while ( index<=num2 )
+			int low=0;
+			int high=_list.Length-1;
+			int mid=0;
+			while ( low<=high )
 			{
-				num3=index+num2>>1;
-				int num4=string.Compare( _list[ num3 ].Key, _key, true );
-				if ( num4==0 )
+				mid=low+high>>1;
+				int cmp=string.Compare( _list[ mid ].Key, _key, true );
+				if ( cmp==0 )
 				{
-					return num3;
+					return mid;
 				}
-				if ( num4>0 )
+				if ( cmp>0 )
 				{
-					num2=num3-1;
+					high=mid-1;
 					continue;
 				}
 				
-				index=num3+1;
+				low=mid+1;
 			}
-			return ~index;
+			return ~low;
 		}
 	}
 	#endregion
