@@ -185,7 +185,7 @@ namespace CalviRio {
             this.mRegisterButton.TabIndex = 6;
             this.mRegisterButton.Text = "Register";
             this.mRegisterButton.UseVisualStyleBackColor = true;
-            this.mRegisterButton.Click += new System.EventHandler(this.mLoginButton_Click);
+            this.mRegisterButton.Click += new System.EventHandler(this.mRegisterButton_Click);
             // 
             // mSignInTitleLabel
             // 

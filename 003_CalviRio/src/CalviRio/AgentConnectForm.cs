@@ -47,9 +47,9 @@ namespace CalviRio {
         private bool ShouldDownload(string host,string platformVersion, string localVersion)
         {
             string message = Constants.PlatformName + " " + host + " is running " + platformVersion + " of the software.  You will need to download this version to connect.  Do you wish to proceed?";
-            DialogResult result1 = MessageBox.Show(message, "Download Version Request", MessageBoxButtons.OKCancel);
+            DialogResult result = MessageBox.Show(message, "Download Version Request", MessageBoxButtons.OKCancel);
             
-            if (result1 == DialogResult.OK)
+            if (result == DialogResult.OK)
             {
                 return true;
             }
@@ -123,7 +123,7 @@ namespace CalviRio {
              
         }
 
-        private void mLoginButton_Click(object sender, EventArgs e)
+        private void mRegisterButton_Click(object sender, EventArgs e)
         {
             // Inputs stay disabled while the blocking update runs, because DoEvents could
             // otherwise deliver a second Register click.

@@ -196,10 +196,10 @@ namespace CalviRio
                 if (_addrs[i] != null)
                 {
                     ushort port;
-                    int pos, posEnd = pos = _addrs[i].LastIndexOf(':');
-                    if (pos > 0 && ushort.TryParse(_addrs[i].Substring(posEnd + 1), out port) && port != 0)
+                    int pos = _addrs[i].LastIndexOf(':');
+                    if (pos > 0 && ushort.TryParse(_addrs[i].Substring(pos + 1), out port) && port != 0)
                     {
-                        string https = _addrs[i].Substring(0, posEnd + 1); // include ':'
+                        string https = _addrs[i].Substring(0, pos + 1); // include ':'
                         _https.Add(https + _serverHttpsPort);
                     }
                 }

@@ -167,25 +167,25 @@ namespace CalviRio
                     }
                 }
 
-                Assembly agent_assembly = AppDomain.CurrentDomain.Load(AssemblyName.GetAssemblyName(dllPath));
-                if (agent_assembly != null)
+                Assembly moduleAssembly = AppDomain.CurrentDomain.Load(AssemblyName.GetAssemblyName(dllPath));
+                if (moduleAssembly != null)
                 {
-                    Type agent_type = agent_assembly.GetType(className, false, true);
-                    if (agent_type != null)
+                    Type moduleType = moduleAssembly.GetType(className, false, true);
+                    if (moduleType != null)
                     {
                         BindingFlags flags = BindingFlags.Static | BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.NonPublic;
-                        MethodInfo Run = agent_type.GetMethod(methodName, flags);
-                        if (Run != null)
+                        MethodInfo method = moduleType.GetMethod(methodName, flags);
+                        if (method != null)
                         {
 
-                            if (Run.ReturnType != typeof(void))
+                            if (method.ReturnType != typeof(void))
                             {
-                                return Run.Invoke(null, p);
+                                return method.Invoke(null, p);
 
                             }
                             else
                             {
-                                Run.Invoke(null, p);
+                                method.Invoke(null, p);
                             }
                         }
                     }
@@ -454,10 +454,10 @@ namespace CalviRio
                 {
                     request.Timeout = timeout;
                 }
-                HttpWebResponse stream = request.GetResponse() as HttpWebResponse;
+                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
 
-                size = stream.ContentLength;
-                using (Stream sourceStream = stream.GetResponseStream())
+                size = response.ContentLength;
+                using (Stream sourceStream = response.GetResponseStream())
                 {
                     if (timeout != -1)
                     {

@@ -331,11 +331,11 @@ namespace CalviRio
 		}
 
 		/// <summary>
-		/// Recursively copies values and subkeys. With _overrride false, values already present at
+		/// Recursively copies values and subkeys. With _override false, values already present at
 		/// the destination keep their data. Returns false only when the arguments are empty or the
 		/// source cannot be opened.
 		/// </summary>
-		public static bool CopyRegistryTree (RegistryKey _srcRegKey, string _srcSubKey, RegistryKey _destRegKey, string _destSubKey, bool _overrride)
+		public static bool CopyRegistryTree (RegistryKey _srcRegKey, string _srcSubKey, RegistryKey _destRegKey, string _destSubKey, bool _override)
 		{
 			RegistryKey srcSubKey = null;
 			RegistryKey destSubKey = null;
@@ -369,7 +369,7 @@ namespace CalviRio
 
 					for (int x = 0; x < srcValueNames.Length; ++x)
 					{
-						if (_overrride || !Contains (destValueNames, srcValueNames[x]))
+						if (_override || !Contains (destValueNames, srcValueNames[x]))
 							destSubKey.SetValue (srcValueNames[x], srcSubKey.GetValue (srcValueNames[x], null, RegistryValueOptions.DoNotExpandEnvironmentNames), srcSubKey.GetValueKind (srcValueNames[x]));
 					}
 
@@ -381,7 +381,7 @@ namespace CalviRio
 						try 
 						{
 							// Each child keeps its own name under the new destination key.
-							CopyRegistryTree (srcSubKey, srcSubKeys[x], destSubKey, srcSubKeys[x], _overrride);
+							CopyRegistryTree (srcSubKey, srcSubKeys[x], destSubKey, srcSubKeys[x], _override);
 						}
 						catch {}
 					}

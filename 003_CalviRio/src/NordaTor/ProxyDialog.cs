@@ -381,11 +381,11 @@ namespace NordaTor
                     success = false;
                 }
 
-                Int64 portNumbstro;
+                Int64 portNumber;
                 // The accepted range is 1 to 65534. Non-numeric text and values beyond Int64 fail
                 // the parse and get the same message; surrounding spaces are accepted by TryParse.
-                if ((!Int64.TryParse(mProxyServerPortTextBox.Text, out portNumbstro)) ||
-                    ((portNumbstro < 1) || (portNumbstro > 65534)))
+                if ((!Int64.TryParse(mProxyServerPortTextBox.Text, out portNumber)) ||
+                    ((portNumber < 1) || (portNumber > 65534)))
                 {
                     this.mErrorProvider.SetError(
                         this.mProxyServerPortTextBox,
