@@ -48,7 +48,7 @@ namespace DbAdmin
     /// </summary>
     public static DbProvider GetDbProviderComboBoxSelection(ComboBox comboBox)
     {
-      // With nothing selected, SqlCE is returned, so the result is never empty.
+      // With nothing selected, MSSqlCe is returned, so the result is never empty.
       DbProvider dbProvider = DbProvider.MSSqlCe;
       if (comboBox.SelectedItem != null)
       {

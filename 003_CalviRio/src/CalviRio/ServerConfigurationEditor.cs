@@ -688,7 +688,7 @@ namespace CalviRio
 
 			if (this.IsAppSettingsInRegistry)
 			{
-				return WindowsUtility.SetRegistryValue(this.AppSettings, Constants.RegKeyDbProvider, provider.ToString(), Microsoft.Win32.RegistryValueKind.String); ;
+				return WindowsUtility.SetRegistryValue(this.AppSettings, Constants.RegKeyDbProvider, provider.ToString(), Microsoft.Win32.RegistryValueKind.String);
 			}
 			else
 			{

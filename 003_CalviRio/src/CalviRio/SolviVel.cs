@@ -436,8 +436,6 @@ namespace CalviRio
                 request.Method = "GET";
                 try
                 {
-                    string company = Constants.RegistryRootCompany.Substring(Constants.RegistryRootCompany.LastIndexOf('\\') + 1);
-
                     ProxySettingsV2 proxySettings = ProxySettingsV2Ods.Get();
                     if (proxySettings != null && proxySettings.UseSpecificWebProxy)
                     {
@@ -521,8 +519,7 @@ namespace CalviRio
         private static string GetVersion(string host, ushort port, bool secured)
         {
             Uri uri = GetUri(host, port, DOWNLOAD_VERSION_PATH, secured);
-            string version = GetHttpString(uri);
-            return version;
+            return GetHttpString(uri);
         }
 
         private static string GetHttpString(Uri uri)
@@ -561,14 +558,12 @@ namespace CalviRio
 
         private static Uri GetUri(string host, ushort port, string path, bool secured)
         {
-            Uri uri;
             UriBuilder builder = new UriBuilder();
             builder.Scheme = (secured) ? "https" : "http";
             builder.Host = host;
             builder.Port = port;
             builder.Path = path;
-            uri = builder.Uri;
-            return uri;
+            return builder.Uri;
         }
 
         private static void MoveCalviRioDllHereIfExist(string fromFolder)

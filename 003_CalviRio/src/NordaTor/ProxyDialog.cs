@@ -306,8 +306,7 @@ namespace NordaTor
         /// <returns>&nbsp;</returns>
         private bool IsProxyServerUriValid()
         {
-            string proxyHost = string.Copy(this.mProxyServerTextBox.Text);
-            proxyHost = this.mProxySchemeComboBox.Text + proxyHost;
+            string proxyHost = this.mProxySchemeComboBox.Text + this.mProxyServerTextBox.Text;
             Uri tempUri;
             return (Uri.TryCreate(proxyHost, UriKind.Absolute, out tempUri));
         }
@@ -482,8 +481,7 @@ namespace NordaTor
                     {
                         case ProxyTestResult.ProxyConnectSuccess:
                             {
-                                string msg;
-                                        msg = "Connection successful.";
+                                string msg = "Connection successful.";
                                 if (ServerServiceRestartRequired())
                                     msg += "\n\nNote that even though the test succeeded, the new\nsettings are not yet in effect for the server service.";
                                 MessageBox.Show(this, msg ,

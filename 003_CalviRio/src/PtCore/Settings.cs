@@ -77,7 +77,7 @@ namespace PtCore
       /// <summary>
       /// Kept when the stored port is missing or does not parse as a ushort.
       /// </summary>
-      private ushort _port = 5054;    // default port
+      private ushort _port = CalviRio.Constants.DefaultPlatformPort;    // default port
       private bool _secured = false;  // default to not using security
       private bool _saveSettings = false;
       private string _version = string.Empty;

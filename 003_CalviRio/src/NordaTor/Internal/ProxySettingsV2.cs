@@ -127,7 +127,6 @@ namespace NordaTor.Internal
 
 				binaryFormatter.Serialize (memoryStream, this);
 
-				int len = (int)memoryStream.Length;
 				// GetBuffer returns the whole internal buffer, which can be longer than the data.
 				// The prefix records that full length, so padding bytes are encoded too.
 				buffer = memoryStream.GetBuffer ();
