@@ -13,7 +13,7 @@ mkdir -p bin build/modules build/update
 gcc -shared -fPIC -o bin/libkernel32.so stubs/kernel32/kernel32.c
 gcc -shared -fPIC -o bin/libSetupapi.so stubs/setupapi/Setupapi.c -lmspack
 
-for p in 002_CalviRio/CalviRio.csproj 004_NordaTor/NordaTor.csproj 001_DbAdmin/DbAdmin.csproj \
+for p in CalviRio/CalviRio.csproj NordaTor/NordaTor.csproj DbAdmin/DbAdmin.csproj \
          stubs/PtCoreServer/PtCoreServer.csproj stubs/PtPlatformClient/PtPlatformClient.csproj \
          stubs/PtCoreAgent/PtCoreAgent.csproj stubs/PlatformInstaller/PlatformInstaller.csproj \
          examples/NordaTorExample/NordaTorExample.csproj examples/DbAdminExample/DbAdminExample.csproj \
@@ -21,7 +21,7 @@ for p in 002_CalviRio/CalviRio.csproj 004_NordaTor/NordaTor.csproj 001_DbAdmin/D
   dotnet build -nologo -v q "$p"
 done
 # A newer CalviRioDll, as a platform would hand it out in a cabinet (the update jobs' tests).
-dotnet build -nologo -v q 003_CalviRio/CalviRioDll.csproj -c Update -p:Version=4.7.1 -p:OutputPath="$top/build/update/"
+dotnet build -nologo -v q CalviRioDll/CalviRioDll.csproj -c Update -p:Version=4.7.1 -p:OutputPath="$top/build/update/"
 
 # The platform's cabinets and its installation (stubs/PlatformInstaller).
 (cd build/modules && gcab -c -n agent.cab PtCoreAgent.dll PtPlatformClient.dll && gcab -c -n viewer.cab PtPlatformClient.dll)
