@@ -546,7 +546,7 @@ namespace CalviRio
                 {
                     Stream stream = response.GetResponseStream();
                     BinaryReader reader = new BinaryReader(stream);
-                    httpString = UnicodeEncoding.UTF8.GetString(reader.ReadBytes((int)response.ContentLength));
+                    httpString = Encoding.UTF8.GetString(reader.ReadBytes((int)response.ContentLength));
                     stream.Close();
                 }
             }
